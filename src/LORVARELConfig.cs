@@ -378,6 +378,8 @@ public partial class LORVARELConfig
     /// Each way of deciding whether ads appear is its own type. Callers tell them apart by type,
     /// and only Unlicensed carries data.
     /// </summary>
+    public interface IAdsEnabledWhen { }
+
     public static class AdsEnabledWhen {
       public class Unlicensed : IAdsEnabledWhen {
         public readonly string androidPublicKey;

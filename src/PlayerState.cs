@@ -247,6 +247,10 @@ public class PlayerState : MonoBehaviour {
 		}
 	}
 
+    void OnGUI() {
+        LORVARELGame.LORVARELGame.OnGUI();
+    }
+
     private void showQuit() {
         showPopup("Quit?", "Yes", "No", () => Application.Quit(), hidePopup);
     }
@@ -255,7 +259,7 @@ public class PlayerState : MonoBehaviour {
         showPopup("Tutorial?", "Yes", "No", () => { hidePopup(); playClicked(true); }, hidePopup);
     }
 
-    private void showPopup(string title, string left, string right, Action onLeft, Action onRight) {
+    private void showPopup(string title, string left, string right, Act onLeft, Act onRight) {
         replay.hide();
         popupPanel.setup(title, left, right, onLeft, onRight);
         Code.DfUtil.tweenShow(popupPanel.panel, tweenTime);

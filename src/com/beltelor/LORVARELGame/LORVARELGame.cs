@@ -185,7 +185,7 @@ namespace com.beltelor.LORVARELGame {
         }
     }
 
-    public static class LORVARELSettingsSample {
+    public static class LORVARELSettings {
         public static readonly bool portrait = true;
         public static readonly int screenTimeout = -1;
         public static readonly string appVersion = "1.0";

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace com.beltelor.LORVARELLib.Utilities {
+  public static class ScreenUtils {
+    /// <summary>A percentage of the screen width in pixels.</summary>
+    public static float pWidthToAbs(float percent) => Screen.width * percent / 100f;
+    public static float pHeightToAbs(float percent) => Screen.height * percent / 100f;
+  }
+
+  public static class PlayerPrefsExts {
+    public static void SetIntAndSave(string key, int value) {
+      PlayerPrefs.SetInt(key, value);
+      PlayerPrefs.Save();
+    }
+  }
+}
