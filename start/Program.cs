@@ -4,7 +4,6 @@
 using System;
 using System.Linq;
 using System.Threading;
-using Code.Data;
 using com.beltelor.GoogleAnalytics;
 using com.beltelor.LORVARELGame;
 using UnityEngine;
@@ -35,17 +34,17 @@ static class Program {
     var tutorial = player.GetComponent<Tutorial>();
     until(() => !tutorial.enabled, 60, () => {
       var text = tutorial.narrator.Text;
-      keys(text.Contains("left"), text.Contains("right"));
+      Scene.keys(text.Contains("left"), text.Contains("right"));
     });
     playUntil(spawner.obstaclesInLevel + 2);
     run(3);
 
     say("click Play (second play)");
     player.playAgainButton.DoClick();
-    until(() => player.score >= 2, 60, () => dodge(false));
+    until(() => player.score >= 2, 60, () => scene.dodge(false));
     say("check Pause");
     player.pauseButton.IsChecked = true;
-    run(1, () => dodge(false));
+    run(1, () => scene.dodge(false));
     say("uncheck Pause");
     player.pauseButton.IsChecked = false;
     playUntil(0);
@@ -71,26 +70,10 @@ static class Program {
 
   /// <summary>Dodges obstacles until the score is reached, then runs into the next one.</summary>
   static void playUntil(int score) {
-    until(() => player.score >= score, 120, () => dodge(false));
+    until(() => player.score >= score, 120, () => scene.dodge(false));
     say("stop dodging");
-    until(() => player.dead, 60, () => dodge(true));
-    keys(false, false);
-  }
-
-  /// <summary>Holds the side that dodges the nearest obstacle still ahead, or the one that hits it.</summary>
-  static void dodge(bool crash) {
-    var next = spawner.GetComponentsInChildren<PooledData>().Where(o => o.CompareTag("Obstacle") && o.transform.position.y > -3.6f)
-      .OrderBy(o => o.transform.position.y).FirstOrDefault();
-    if (next == null) keys(false, false);
-    else if (next.prefab == spawner.leftObstaclePrefab) keys(false, !crash);
-    else if (next.prefab == spawner.rightObstaclePrefab) keys(!crash, false);
-    else if (next.prefab == spawner.centerObstaclePrefab) keys(!crash, !crash);
-    else keys(crash, crash);
-  }
-
-  static void keys(bool left, bool right) {
-    Host.SetKey(KeyCode.LeftArrow, left);
-    Host.SetKey(KeyCode.RightArrow, right);
+    until(() => player.dead, 60, () => scene.dodge(true));
+    Scene.keys(false, false);
   }
 
   static void tap(KeyCode key) {

@@ -1,5 +1,7 @@
 // Builds in code the objects that the game's scene holds, with plain inspector values (no scene files and
 // no art: sizes stand for the sprites). The start and the tests use it.
+using System.Linq;
+using Code.Data;
 using com.beltelor.LORVARELLib.Components.Forwarders;
 using com.beltelor.LORVARELLib.Data;
 using UnityEngine;
@@ -188,5 +190,22 @@ public class Scene {
     player.spawner = spawner;
     player.replay = replay;
     return scene;
+  }
+
+  /// <summary>The player's input: holds the side that dodges the nearest obstacle still ahead, or the one that hits it.</summary>
+  public void dodge(bool crash) {
+    var spawner = player.spawner;
+    var next = spawner.GetComponentsInChildren<PooledData>().Where(o => o.CompareTag("Obstacle") && o.transform.position.y > -3.6f)
+      .OrderBy(o => o.transform.position.y).FirstOrDefault();
+    if (next == null) keys(false, false);
+    else if (next.prefab == spawner.leftObstaclePrefab) keys(false, !crash);
+    else if (next.prefab == spawner.rightObstaclePrefab) keys(!crash, false);
+    else if (next.prefab == spawner.centerObstaclePrefab) keys(!crash, !crash);
+    else keys(crash, crash);
+  }
+
+  public static void keys(bool left, bool right) {
+    Host.SetKey(KeyCode.LeftArrow, left);
+    Host.SetKey(KeyCode.RightArrow, right);
   }
 }
