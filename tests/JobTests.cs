@@ -105,10 +105,16 @@ public class JobTests {
     p.playAgainButton.DoClick();
     Assert.False(p.spawner.playing);
     var lines = new System.Collections.Generic.List<string> { "" };
-    until(() => !tutorial.enabled, 60, () => {
+    var frames = 0;
+    until(() => !tutorial.enabled, 90, () => {
       var text = tutorial.narrator.Text;
-      if (lines.Last() != text) lines.Add(text);
-      Scene.keys(text.Contains("left"), text.Contains("right"));
+      if (lines.Last() != text) {
+        Assert.True(frames > 120 || !lines.Last().StartsWith("Hold") && !lines.Last().StartsWith("Release"));
+        lines.Add(text);
+        frames = 0;
+      }
+      var asked = ++frames > 120;
+      Scene.keys(asked == text.Contains("left"), asked == text.Contains("right"));
     });
     Assert.Equal(new[] {
       "", "Welcome", "Hold left\nto move left", "Excellent!", "Hold right\nto move right", "Fantastic!",
@@ -144,7 +150,11 @@ public class JobTests {
     run(1, () => Scene.keys(true, false));
     Assert.Equal(-1.5f, right.position.x, 1);
     Assert.True(left.position.x <= right.position.x);
-    Assert.Equal(0, left.localPosition.y);
+    left.localPosition = new Vector3(left.localPosition.x, 1);
+    left.rotation = Quaternion.Euler(0, 0, 45);
+    Host.Step(frame);
+    Assert.Equal(0, left.localPosition.y, 1);
+    Assert.Equal(Quaternion.identity, left.rotation);
     var animator = m.leftPlayer.GetComponent<Animator>();
     Assert.True(animator.GetBool("Close") && !animator.GetBool("Dead"));
     Assert.Equal(-1, animator.GetInteger("Screen Part"));
@@ -380,7 +390,7 @@ public class JobTests {
     Assert.Equal(new Vector4(1, 2, 3, 4), v4.evaluate(new Vector4(0, 0, 0, 0), new Vector4(2, 4, 6, 8), 0.5f));
     Assert.Equal(new Vector4(2, 2, 2, 2), v4.offset(new Vector4(1, 1, 1, 1), new Vector4(1, 1, 1, 1)));
     var rotation = go.AddComponent<dfTweenRotation>();
-    var z = rotation.evaluate(Quaternion.Euler(0, 0, 350), Quaternion.Euler(0, 0, 10), 0.5f).eulerAngles.z;
+    var z = rotation.evaluate(Quaternion.Euler(0, 0, 10), Quaternion.Euler(0, 0, 350), 0.5f).eulerAngles.z;
     Assert.True(z < 0.01f || z > 359.99f, z.ToString());
     Assert.Equal(90, rotation.offset(Quaternion.Euler(0, 0, 30), Quaternion.Euler(0, 0, 60)).eulerAngles.z, 3);
     v2.Disable();

@@ -190,9 +190,9 @@ public class RuleTests {
   public void Markov_transitions_follow_their_weights() {
     UnityEngine.Random.InitState(3);
     MarkovState<string> a = null, b = null;
-    a = MarkovState.a("a", F.lazy(() => new[] { MarkovTransition.a(a, 1), MarkovTransition.a(b, 3) }));
+    a = MarkovState.a("a", F.lazy(() => new[] { MarkovTransition.a(a, 3), MarkovTransition.a(b, 1) }));
     b = MarkovState.a("b", F.lazy(() => new[] { MarkovTransition.a(a, 1) }));
-    Assert.InRange(Enumerable.Range(0, 4000).Count(_ => a.next == b), 2850, 3150);
+    Assert.InRange(Enumerable.Range(0, 4000).Count(_ => a.next == b), 850, 1150);
     Assert.Same(a, b.next);
   }
 }
