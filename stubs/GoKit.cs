@@ -39,7 +39,6 @@ public abstract class AbstractGoTween {
   public float duration { get; protected set; }
   public void play() => Go.add(this);
   public void pause() => Go.remove(this);
-  public abstract void restart(bool skipDelay = true);
   /// <summary>Advances by dt; false once finished.</summary>
   internal abstract bool tick(float dt);
 }
@@ -56,12 +55,6 @@ public class GoTween : AbstractGoTween {
     this.target = target;
     this.duration = duration;
     this.config = config;
-  }
-
-  public override void restart(bool skipDelay = true) {
-    elapsed = 0;
-    starts = null;
-    play();
   }
 
   internal override bool tick(float dt) {
@@ -122,7 +115,7 @@ public abstract class AbstractGoTweenCollection : AbstractGoTween {
   bool forward => config.loopType != GoLoopType.PingPong || iteration % 2 == 0;
   float position => forward ? inIteration : duration - inIteration;
 
-  public override void restart(bool skipDelay = true) {
+  public void restart(bool skipDelay = true) {
     inIteration = 0;
     iteration = 0;
     foreach (var m in members.OrderByDescending(m => m.start)) (m.tween as GoTween)?.rewind();

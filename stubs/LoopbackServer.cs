@@ -1,6 +1,6 @@
 // Stand-in for the switches server and the analytics collector (not the real services): HTTP on
-// 127.0.0.1 at a free port. GET serves a file under the root folder (the query is ignored); POST prints
-// the body it receives.
+// 127.0.0.1 at a free port. GET serves a file under the root folder (the query is ignored); both print
+// what they receive.
 using System;
 using System.IO;
 using System.Net;
@@ -30,6 +30,7 @@ public class LoopbackServer {
     if (request.HttpMethod == "POST") {
       Console.WriteLine("[collector] " + new StreamReader(request.InputStream).ReadToEnd());
     } else {
+      Console.WriteLine("[switches server] GET " + request.Url.PathAndQuery);
       var file = Path.Combine(root, request.Url.AbsolutePath.TrimStart('/'));
       if (File.Exists(file)) {
         var body = File.ReadAllBytes(file);

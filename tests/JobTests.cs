@@ -18,6 +18,7 @@ public class JobTests {
     Assert.Equal(-1, Screen.sleepTimeout);
     Assert.True(LORVARELGame.instance.configuration.value.get.value.isSome);
     Assert.Contains("[device] navigation bar hidden", printed);
+    Assert.Matches(@"GET /switches\.json\?t=\d+", printed);
     collected("&ec=session&ea=start&sc=start", 0);
     Assert.ThrowsAny<Exception>(() => LORVARELGame.setup(true, -1, "", new Option<LORVARELGame.AnalyticsData>()));
   }

@@ -8,12 +8,10 @@ namespace UnityEngine {
     public static Vector2 zero => new Vector2(0, 0);
     public static Vector2 one => new Vector2(1, 1);
     public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-    public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
     public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
     public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
     public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
     public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-    public override string ToString() => $"({x:F1}, {y:F1})";
   }
 
   public struct Vector3 {
@@ -26,14 +24,12 @@ namespace UnityEngine {
     public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
     public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
     public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-    public override string ToString() => $"({x:F1}, {y:F1}, {z:F1})";
   }
 
   public struct Vector4 {
     public float x, y, z, w;
     public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
     public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
-    public override string ToString() => $"({x:F1}, {y:F1}, {z:F1}, {w:F1})";
   }
 
   /// <summary>A rotation; Euler angles apply z, then x, then y, as the engine's do.</summary>
@@ -65,7 +61,6 @@ namespace UnityEngine {
       }
     }
 
-    public override string ToString() => $"({x:F1}, {y:F1}, {z:F1}, {w:F1})";
   }
 
   public static class Mathf {
@@ -88,7 +83,6 @@ namespace UnityEngine {
     public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
     public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
     public static Color operator *(Color x, float d) => new Color(x.r * d, x.g * d, x.b * d, x.a * d);
-    public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
   }
 
   public struct Color32 {
@@ -99,7 +93,6 @@ namespace UnityEngine {
       Func<float, byte> b = f => (byte) Math.Round(Math.Max(0, Math.Min(1, f)) * 255);
       return new Color32(b(c.r), b(c.g), b(c.b), b(c.a));
     }
-    public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
   }
 
   public struct Rect {

@@ -21,7 +21,6 @@ public struct Tpl<A, B> {
   public override bool Equals(object o) =>
     o is Tpl<A, B> t && EqualityComparer<A>.Default.Equals(_1, t._1) && EqualityComparer<B>.Default.Equals(_2, t._2);
   public override int GetHashCode() => (_1, _2).GetHashCode();
-  public override string ToString() => $"({_1}, {_2})";
 }
 
 public struct Tpl<A, B, C> {
@@ -35,5 +34,4 @@ public struct Tpl<A, B, C> {
     o is Tpl<A, B, C> t && EqualityComparer<A>.Default.Equals(_1, t._1) &&
     EqualityComparer<B>.Default.Equals(_2, t._2) && EqualityComparer<C>.Default.Equals(_3, t._3);
   public override int GetHashCode() => (_1, _2, _3).GetHashCode();
-  public override string ToString() => $"({_1}, {_2}, {_3})";
 }

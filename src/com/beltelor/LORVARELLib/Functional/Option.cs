@@ -51,12 +51,9 @@ namespace com.beltelor.LORVARELLib.Functional {
       else onError(exception);
     }
 
-    public override string ToString() => exception == null ? $"Success({_value})" : $"Error({exception.Message})";
   }
 
-  public struct Unit {
-    public override string ToString() => "()";
-  }
+  public struct Unit { }
 
   public static class TplExts {
     /// <summary>Unpacks the tuple into the action's parameters.</summary>
