@@ -170,9 +170,8 @@ namespace UnityEngine {
       get => _parent == null ? localPosition : _parent.position + Vector3.Scale(_parent.lossyScale, localPosition);
       set {
         if (_parent == null) { localPosition = value; return; }
-        var s = _parent.lossyScale;
-        var d = value - _parent.position;
-        localPosition = new Vector3(d.x / s.x, d.y / s.y, s.z == 0 ? d.z : d.z / s.z);
+        Vector3 s = _parent.lossyScale, d = value - _parent.position;
+        localPosition = new Vector3(d.x / s.x, d.y / s.y, d.z / s.z);
       }
     }
 

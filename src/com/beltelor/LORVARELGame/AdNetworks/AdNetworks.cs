@@ -24,8 +24,8 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
 
     /// <summary>Reads a "services" section: network section names and their weights.</summary>
     public static AdNetworkEmitter apply(Config services) => new AdNetworkEmitter(
-      AdNetworkNames.map.SelectMany(kv => services.optFloat(kv.Value).map(w => new[] { new Tpl<AdNetwork, float>(kv.Key, w) })
-        .getOrElse(new Tpl<AdNetwork, float>[0])).Where(t => t._2 > 0).ToList());
+      AdNetworkNames.map.Select(kv => new Tpl<AdNetwork, float>(kv.Key, services.optFloat(kv.Value).getOrElse(0f)))
+        .Where(t => t._2 > 0).ToList());
 
     public bool contains(AdNetwork network) => weights.Any(t => t._1 == network);
 
