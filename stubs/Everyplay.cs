@@ -4,6 +4,7 @@ using System;
 
 public static class Everyplay {
   static bool supported;
+  static int recordings;
   public static event Action<bool> ReadyForRecording;
   public static event Action<int> UploadDidStart, UploadDidComplete;
 
@@ -15,11 +16,21 @@ public static class Everyplay {
 
   public static bool IsSupported() => supported;
   public static bool IsRecordingSupported() => supported;
-  public static void SetTargetFPS(int fps) { }
-  public static void SetDisableSingleCoreDevices(bool disable) { }
+  public static void SetTargetFPS(int fps) => Console.WriteLine("[Everyplay] target fps " + fps);
+  public static void SetDisableSingleCoreDevices(bool disable) => Console.WriteLine("[Everyplay] single-core devices disabled: " + disable);
   public static void StartRecording() => Console.WriteLine("[Everyplay] recording started");
-  public static void StopRecording() => Console.WriteLine("[Everyplay] recording stopped");
+
+  public static void StopRecording() {
+    recordings++;
+    Console.WriteLine("[Everyplay] recording stopped");
+  }
   public static void SetMetadata(string key, object value) => Console.WriteLine($"[Everyplay] metadata {key} = {value}");
   public static void ShowWithPath(string path) => Console.WriteLine("[Everyplay] show " + path);
-  public static void ShowSharingModal() => Console.WriteLine("[Everyplay] sharing modal");
+  /// <summary>The sharing screen, where the player uploads the last recording (its id is the count of recordings).</summary>
+  public static void ShowSharingModal() {
+    Console.WriteLine("[Everyplay] sharing modal");
+    UploadDidStart?.Invoke(recordings);
+    Console.WriteLine("[Everyplay] upload of video " + recordings + " complete");
+    UploadDidComplete?.Invoke(recordings);
+  }
 }

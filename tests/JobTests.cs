@@ -277,6 +277,7 @@ public class JobTests {
 
   [Fact]
   public void Recording_devices_record_each_play_and_share_through_the_replay_widget() {
+    var from = printed.Length;
     Everyplay.Supported = true;
     try {
       var s = scene();
@@ -291,6 +292,8 @@ public class JobTests {
       Assert.False(p.shareButton.IsVisible);
       until(() => printed.Contains("[Everyplay] recording stopped"), 10);
       Assert.Contains("sharing modal", prints(() => p.replay.gameObject.SendMessage("OnMouseDown")));
+      collected("ea=everyplay-upload-started", from);
+      collected("ea=everyplay-upload-completed", from);
     } finally {
       Everyplay.Supported = false;
     }
