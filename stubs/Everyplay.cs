@@ -19,7 +19,6 @@ public static class Everyplay {
   public static void SetTargetFPS(int fps) => Console.WriteLine("[Everyplay] target fps " + fps);
   public static void SetDisableSingleCoreDevices(bool disable) => Console.WriteLine("[Everyplay] single-core devices disabled: " + disable);
   public static void StartRecording() => Console.WriteLine("[Everyplay] recording started");
-
   public static void StopRecording() {
     recordings++;
     Console.WriteLine("[Everyplay] recording stopped");
@@ -28,9 +27,8 @@ public static class Everyplay {
   public static void ShowWithPath(string path) => Console.WriteLine("[Everyplay] show " + path);
   /// <summary>The sharing screen, where the player uploads the last recording (its id is the count of recordings).</summary>
   public static void ShowSharingModal() {
-    Console.WriteLine("[Everyplay] sharing modal");
+    Console.WriteLine("[Everyplay] sharing modal: video " + recordings + " uploaded");
     UploadDidStart?.Invoke(recordings);
-    Console.WriteLine("[Everyplay] upload of video " + recordings + " complete");
     UploadDidComplete?.Invoke(recordings);
   }
 }
