@@ -301,7 +301,7 @@ public class PlayerState : MonoBehaviour {
         // mid-game.
         if (!dead) return; // dead = false will trigger the highscorePulseFlow.restart();
         LORVARELGame.LORVARELGame.instance.analytics.Event("plays", "play");
-        score = 0;
+        _score.value = 0;
         highscorePulseFlow.pause();
         dead = false;
 

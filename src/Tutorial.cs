@@ -130,8 +130,8 @@ class Tutorial : MonoBehaviour {
     }
 
     canGoOn = false;
-    // The looping pulse must be paused first, or it would fight the fade-out on the same opacity.
-    chain.pause();
+    // The looping pulse must be destroyed first, or it would fight the fade-out on the same opacity.
+    chain.destroy();
     Go.to(ctf, hintXFDuration,
       new GoTweenConfig()
         .setEaseType(hintXFEase)

@@ -39,6 +39,7 @@ public abstract class AbstractGoTween {
   public float duration { get; protected set; }
   public void play() => Go.add(this);
   public void pause() => Go.remove(this);
+  public void destroy() => Go.remove(this);
   /// <summary>Advances by dt; false once finished.</summary>
   internal abstract bool tick(float dt);
 }

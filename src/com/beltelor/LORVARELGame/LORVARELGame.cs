@@ -92,7 +92,7 @@ namespace com.beltelor.LORVARELGame {
             ASync.onAppQuit.subscribe(_ => OnApplicationQuit());
 
             // Initial setting up
-            OnApplicationPause(false);
+            AndroidView.hideNavigationBar();
         }
 
         public static LORVARELGame instance {
