@@ -73,7 +73,7 @@ public class MoveTowardsMagnet : MonoBehaviour {
     // resting in the expected screen part.
     Fn<int, Fn<Tpl<Tpl<int, int>, bool>, bool>> filterWithExpectedPart =
       expectedPart => t => !t._2 && t._1._1 == 0 && t._1._2 == expectedPart;
-    Fn<List<ParticleSystem>, Act<bool>> swicthPSystems = systems => isGrinding => {
+    Fn<List<ParticleSystem>, Act<bool>> switchPSystems = systems => isGrinding => {
       if (isGrinding) systems.iter().each(a => a.Play());
       else systems.iter().each(a => a.Stop());
     };
@@ -87,8 +87,8 @@ public class MoveTowardsMagnet : MonoBehaviour {
       _rightMoveDirection.zip(_rightScreenPart).zip(player._dead).changedValues()
       .map(filterWithExpectedPart(1));
 
-    isLeftGrinding.subscribe(swicthPSystems(leftGrindSystems));
-    isRightGrinding.subscribe(swicthPSystems(rightGrindSystems));
+    isLeftGrinding.subscribe(switchPSystems(leftGrindSystems));
+    isRightGrinding.subscribe(switchPSystems(rightGrindSystems));
     // The sound plays while either side grinds. changedValues avoids restarting Play when the
     // second side starts grinding too.
     isLeftGrinding.zip(isRightGrinding).map(t => t._1 || t._2).changedValues().subscribe(grinding => {
@@ -150,9 +150,9 @@ public class MoveTowardsMagnet : MonoBehaviour {
     // Close when the horizontal gap is at most the threshold.
     _close.value = rightPlayer.transform.position.x - leftPlayer.transform.position.x <= closenessThreshold;
     // A dead zone of 0.2: velocity 0.3 gives 1, -0.1 gives 0.
-    Fn<float, int> f = v => v > 0.2f ? 1 : v < -0.2f ? -1 : 0;
-    _leftMoveDirection.value = f(leftPlayer.velocity.x);
-    _rightMoveDirection.value = f(rightPlayer.velocity.x);
+    Fn<float, int> getMoveDirection = v => v > 0.2f ? 1 : v < -0.2f ? -1 : 0;
+    _leftMoveDirection.value = getMoveDirection(leftPlayer.velocity.x);
+    _rightMoveDirection.value = getMoveDirection(rightPlayer.velocity.x);
     // Within 0.5 of world x zero counts as the middle; otherwise the sign picks the side.
     Fn<float, int> getScreenPart = x =>
       Math.Abs(x) < 0.5f ? 0 :
