@@ -151,7 +151,7 @@ public class ObstacleSpawner : MonoBehaviour {
   }
 
   void doSpawn() {
-    var data = state.data; var pooledData = data.pool;
+    var data = state.data; var pool = data.pool;
     if (data.isObstacle) {
       // Level is obstaclesSpawned/obstaclesInLevel, so the count before and after the increment
       // shows when a level boundary is crossed.
@@ -175,7 +175,7 @@ public class ObstacleSpawner : MonoBehaviour {
       state = state.next;
     }
 
-    var pd = pooledData.Borrow();
+    var pd = pool.Borrow();
     pd.gameObject.SetActive(true);
     pd.transform.position = startPoint.position;
     // Keeps the spawn y from startPoint but takes x from the prefab, so each lane keeps its
