@@ -36,12 +36,12 @@ public class dfTweenRotation : dfTweenComponent<Quaternion>
 	{
 		// Repeat maps the difference into [0, 360). Values over 180 become negative, so the lerp
 		// takes the shorter way round. For example, 350 to 10 gives 20, not -340.
-		float num = Mathf.Repeat( endValue - startValue, 360f );
-		if ( num > 180f )
+		float delta = Mathf.Repeat( endValue - startValue, 360f );
+		if ( delta > 180f )
 		{
-			num -= 360f;
+			delta -= 360f;
 		}
-		return startValue + num * time;
+		return startValue + delta * time;
 	}
 
 	#endregion
