@@ -362,7 +362,7 @@ public class PlayerState : MonoBehaviour {
                     var r = ~i;
                     // Each body is pushed along the offset from it toward the collided piece,
                     // scaled by deathSmashForce.
-                    r.AddForce((Vector2) ((go.transform.position - r.transform.position) * deathSmashForce));
+                    r.AddForce((go.transform.position - r.transform.position) * deathSmashForce);
                 }
                 parent.GetComponentsInChildren<ParticleSystem>().iter()
                       .filter(_ => _.CompareTag("Trail"))
